@@ -1,0 +1,28 @@
+using SpyManager.Server;
+using System;
+using System.ServiceProcess;
+
+namespace SpyManager
+{
+    static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        static void Main()
+        {
+
+            var hb = new HeartBeat();
+
+
+            UploadInterface.Register();
+            HttpServer.Instance.Register();
+            SpyStore.Instance.Register();
+            hb.Run();
+
+            while(true)
+            Console.ReadLine();
+        }
+
+    }
+}
