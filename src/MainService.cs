@@ -32,8 +32,10 @@ namespace SpyManager
             try
             {
                 Console.WriteLine("启动服务");
+                UploadInterface.Register();
                 httpServer.Register();
                 SpyStore.Instance.Register();
+                heartBeat.Run();
             }
             catch (Exception)
             {

@@ -11,6 +11,11 @@ namespace SpyManager
         /// </summary>
         static void Main()
         {
+            if (!Environment.UserInteractive)
+            {
+                ServiceBase.Run(new MainService());
+                return;
+            }
 
             var hb = new HeartBeat();
 
