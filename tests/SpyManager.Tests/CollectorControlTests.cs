@@ -22,9 +22,8 @@ namespace SpyManager.Tests
         {
             ProgramFixture.Http("SpyStart/", ProgramFixture.KeyA);
 
-            Assert.True(ProcessTools.Exists(program.CollectorA));
             Assert.Equal(ProgramFixture.KeyA, ConfigManager.Read(SpyStore.LastRun_ConfigName));
-            ProgramFixture.WaitUntil(() => ProgramFixture.State(ProgramFixture.KeyA) == 1);
+            ProgramFixture.WaitUntil(() => ProcessTools.Exists(program.CollectorA) && ProgramFixture.State(ProgramFixture.KeyA) == 1);
         }
 
         [Fact]

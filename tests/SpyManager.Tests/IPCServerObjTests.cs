@@ -23,6 +23,7 @@ namespace SpyManager.Tests
         {
             this.program = program;
             SpyStore.Instance.SpyStart(ProgramFixture.KeyA);
+            ProgramFixture.WaitUntil(() => ProcessTools.Exists(program.CollectorA));
             ProcessTools.KillProcess(program.CollectorA, true);
             spy = (IPCObject)Activator.GetObject(typeof(IPCObject), "ipc://SpyManager/" + ProgramFixture.KeyA);
         }
