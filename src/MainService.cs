@@ -37,9 +37,10 @@ namespace SpyManager
                 SpyStore.Instance.Register();
                 heartBeat.Run();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Console.WriteLine(ex);
+                throw;
             }
 
             

@@ -7,7 +7,7 @@ namespace SpyManager.Server
 {
     public class HeartBeat
     {
-        bool isExit = false;
+        volatile bool isExit = false;
 
         int intervalMachineMs = 4000;
         int intervalSpyMs = 10000;
@@ -25,9 +25,9 @@ namespace SpyManager.Server
             Console.WriteLine("Run");
             Task.Run(async () =>
             {
-                try
+                while (!isExit)
                 {
-                    while (!isExit)
+                    try
                     {
                         await Task.Delay(100);
                         if (DateTime.Now - lastSetMachineDT > TimeSpan.FromMilliseconds(intervalMachineMs))
@@ -49,19 +49,19 @@ namespace SpyManager.Server
                             lastSetMachineDT = DateTime.Now;
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex);
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex);
+                    }
                 }
 
             });
 
             Task.Run(async () =>
             {
-                try
+                while (!isExit)
                 {
-                    while (!isExit)
+                    try
                     {
                         await Task.Delay(100);
                         if (DateTime.Now - lastSetSpyInfoDT > TimeSpan.FromMilliseconds(intervalSpyMs))
@@ -81,10 +81,10 @@ namespace SpyManager.Server
                             lastSetSpyInfoDT = DateTime.Now;
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex);
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex);
+                    }
                 }
 
             });

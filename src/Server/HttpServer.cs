@@ -47,6 +47,8 @@ namespace SpyManager.Server
         }
         private void SpyClose(string key)
         {
+            if (CommonUtils.Managers.ConfigManager.Read(SpyStore.LastRun_ConfigName) == key.Trim())
+                CommonUtils.Managers.ConfigManager.Set(SpyStore.LastRun_ConfigName, "");
             SpyStore.Instance.SpyClose(key.Trim());
         }
         #endregion

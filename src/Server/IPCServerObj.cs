@@ -15,7 +15,8 @@ namespace SpyManager.Server
         public event Action OnTaskCompleted = null;
         public override void HeartBeat()
         {
-            SpyStore.Instance.IpcObjs[spyKey].lastCallTime=DateTime.Now;
+            if (SpyStore.Instance.IpcObjs.TryGetValue(spyKey, out var spyTimes))
+                spyTimes.lastCallTime=DateTime.Now;
         }
         public override void Log(LogMessage msg)
         {
@@ -30,12 +31,14 @@ namespace SpyManager.Server
         public override void TaskCompleted(TaskCompletedState completedState)
         {
             SpyStore.Instance.CheckRestartInterval();
-            SpyStore.Instance.IpcObjs[spyKey].lastTaskTime = DateTime.Now;
+            if (SpyStore.Instance.IpcObjs.TryGetValue(spyKey, out var spyTimes))
+                spyTimes.lastTaskTime = DateTime.Now;
             UploadInterface.UploadTaskState(completedState);
         }
         public override void UploadBaseData(List<BasicData> data)
         {
-            SpyStore.Instance.IpcObjs[spyKey].lastTaskTime = DateTime.Now;
+            if (SpyStore.Instance.IpcObjs.TryGetValue(spyKey, out var spyTimes))
+                spyTimes.lastTaskTime = DateTime.Now;
             UploadInterface.UploadBaseData(data);
         }
         public override void UploadFiles(ReportDownDto data)

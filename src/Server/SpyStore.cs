@@ -4,6 +4,7 @@ using IPCBridge.Models;
 using SpyManager.Model;
 using SpyManager.Models;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -44,7 +45,7 @@ namespace SpyManager.Server
         /// <summary>
         /// 心跳线程关闭标识
         /// </summary>
-        bool isExit = false;
+        volatile bool isExit = false;
         private const string channelName = "SpyManager";
 
         private const string SpyInfo_ConfigName = "SpyProgramInfoPath";
@@ -61,7 +62,7 @@ namespace SpyManager.Server
 
         int RestartInterval;
         DateTime StartTime;
-        public Dictionary<string,SpyTimes> IpcObjs;
+        public ConcurrentDictionary<string,SpyTimes> IpcObjs;
 
         /// <summary>
         /// 离线报警时间
@@ -152,7 +153,7 @@ namespace SpyManager.Server
 
         public void Register()
         {
-            IpcObjs = new Dictionary<string, SpyTimes>();
+            IpcObjs = new ConcurrentDictionary<string, SpyTimes>();
             _IPCServer = new IPCServer(channelName);
             _IPCServer.Register();
             Task.Run(MonitorSpy);
@@ -176,7 +177,7 @@ namespace SpyManager.Server
                 var obj = _IPCServer.GetObject<IPCServerObj>(key);
                 obj.spyKey = key;
                 if (!IpcObjs.ContainsKey(key))
-                    IpcObjs.Add(key, new SpyTimes());
+                    IpcObjs.TryAdd(key, new SpyTimes());
                 else
                     IpcObjs[key] = new SpyTimes();
 
@@ -202,7 +203,7 @@ namespace SpyManager.Server
             var spyInfo = SpyPorgramInfos.Find(i => i.SpyKey == key);
             if (spyInfo == null||!IpcObjs.ContainsKey(key))
                 return;
-            IpcObjs.Remove(key);
+            IpcObjs.TryRemove(key, out _);
            
             if (CommonUtils.Tools.ProcessTools.Exists(spyInfo.StartSpyPath))
                 CommonUtils.Tools.ProcessTools.KillProcess(spyInfo.StartSpyPath, false);

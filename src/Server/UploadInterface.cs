@@ -9,7 +9,7 @@ namespace SpyManager.Server
 {
     public class UploadInterface
     {
-        static private bool isExit = false;
+        static private volatile bool isExit = false;
         private static ConcurrentQueue<Action> uploadQueue = new ConcurrentQueue<Action>();
         public UploadInterface() { }
         /// <summary>

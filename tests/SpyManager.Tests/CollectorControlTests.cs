@@ -38,6 +38,21 @@ namespace SpyManager.Tests
         }
 
         [Fact]
+        public void SpyCloseOfLastRunCollectorClearsLastRun()
+        {
+            ProgramFixture.Http("SpyStart/", ProgramFixture.KeyA);
+            ProgramFixture.Http("SpyClose/", ProgramFixture.KeyA);
+
+            Assert.Equal("", ConfigManager.Read(SpyStore.LastRun_ConfigName));
+        }
+
+        [Fact]
+        public void StartFailsWhileThePortIsTaken()
+        {
+            Assert.ThrowsAny<Exception>(() => new ProgramFixture.Host().Start());
+        }
+
+        [Fact]
         public void SpyStartWithEmptyOrUnknownKeyStartsNothing()
         {
             var lastRun = ConfigManager.Read(SpyStore.LastRun_ConfigName);

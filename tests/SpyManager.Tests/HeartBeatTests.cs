@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace SpyManager.Tests
@@ -59,6 +60,18 @@ namespace SpyManager.Tests
             var neverStarted = situation.collectors[2];
             Assert.Equal(2, neverStarted.state);
             Assert.Null(neverStarted.beforeTime);
+        }
+
+        [Fact]
+        public void CollectorHeartBeatGoesOnAfterAFailedRead()
+        {
+            var ipcObjs = SpyStore.Instance.IpcObjs;
+            SpyStore.Instance.IpcObjs = null;
+            Thread.Sleep(10500);
+            var count = program.Count("/UpSpyHeatUrl");
+            SpyStore.Instance.IpcObjs = ipcObjs;
+
+            ProgramFixture.WaitUntil(() => program.Count("/UpSpyHeatUrl") > count);
         }
     }
 }

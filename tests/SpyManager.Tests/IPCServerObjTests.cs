@@ -47,6 +47,16 @@ namespace SpyManager.Tests
         }
 
         [Fact]
+        public void ClosedCollectorCallsStillReachUpstream()
+        {
+            ProgramFixture.Http("SpyClose/", ProgramFixture.KeyA);
+
+            spy.HeartBeat();
+            spy.TaskCompleted(new TaskCompletedState { taskId = 9000000004, state = 1 });
+            Assert.Contains("\"state\":1", program.WaitUpstream("/UpTaskUrl", "9000000004"));
+        }
+
+        [Fact]
         public void ErrorLogReachesUpLogUrlAndFreesLastRunCollector()
         {
             spy.HeartBeat();

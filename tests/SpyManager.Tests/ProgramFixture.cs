@@ -28,7 +28,7 @@ namespace SpyManager.Tests
         public readonly string CollectorB = Path.Combine(MachineTools.CurrentFolder, "SpyCollectorB.exe");
         private readonly List<string[]> received = new List<string[]>();
 
-        class Host : MainService
+        public class Host : MainService
         {
             public void Start() { OnStart(null); }
         }
@@ -79,6 +79,12 @@ namespace SpyManager.Tests
                 return body != null;
             });
             return body;
+        }
+
+        public int Count(string path)
+        {
+            lock (received)
+                return received.Count(r => r[0] == path);
         }
 
         public static void WaitUntil(Func<bool> condition, int seconds = 30)
