@@ -7,7 +7,7 @@ namespace SpyManager.Model
         /// <summary>
         /// 任务运行开始时间，仅当运行失败
         /// </summary> 
-        public DateTime runTIme { get; set; }
+        public DateTime runTime { get; set; }
 
         /// <summary>
         /// 最近一次心跳包时间时间
@@ -25,7 +25,7 @@ namespace SpyManager.Model
 
             lastCallTime = DateTime.MinValue;
             lastTaskTime = DateTime.MinValue;
-            runTIme = DateTime.Now;
+            runTime = DateTime.Now;
         }
 
     }

@@ -134,7 +134,7 @@ namespace SpyManager.Server
                         }
                         else
                         {
-                            if (DateTime.Now - IpcObjs[lastRunSpyId].runTIme > TimeSpan.FromSeconds(ToSec))
+                            if (DateTime.Now - IpcObjs[lastRunSpyId].runTime > TimeSpan.FromSeconds(ToSec))
                                 SpyStart(lastRunSpyId);
                         }
 

@@ -81,9 +81,9 @@ namespace SpyManager.Tests
         public void MonitorRestartsCollectorAfterTaskTimeout()
         {
             ProgramFixture.Http("SpyStart/", ProgramFixture.KeyB);
-            var runTime = SpyStore.Instance.IpcObjs[ProgramFixture.KeyB].runTIme;
+            var runTime = SpyStore.Instance.IpcObjs[ProgramFixture.KeyB].runTime;
 
-            ProgramFixture.WaitUntil(() => SpyStore.Instance.IpcObjs[ProgramFixture.KeyB].runTIme != runTime && ProgramFixture.State(ProgramFixture.KeyB) == 1);
+            ProgramFixture.WaitUntil(() => SpyStore.Instance.IpcObjs[ProgramFixture.KeyB].runTime != runTime && ProgramFixture.State(ProgramFixture.KeyB) == 1);
         }
     }
 }
