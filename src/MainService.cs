@@ -13,7 +13,7 @@ namespace SpyManager
 
         
 
-        public static string LogPath = System.Configuration.ConfigurationSettings. AppSettings["LogPath"]; 
+        public static string LogPath = ConfigurationManager.AppSettings["LogPath"];
 
         HeartBeat heartBeat;
         HttpServer httpServer;
