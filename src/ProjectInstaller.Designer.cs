@@ -33,8 +33,8 @@ namespace SpyManager
 			// serviceProcessInstaller1
 			// 
 			this.serviceProcessInstaller1.Account = System.ServiceProcess.ServiceAccount.LocalSystem;
-			this.serviceProcessInstaller1 .Password = null;
-			this.serviceProcessInstaller1 .Username = null;
+			this.serviceProcessInstaller1.Password = null;
+			this.serviceProcessInstaller1.Username = null;
 			// 
 			// serviceInstaller1
 			// 

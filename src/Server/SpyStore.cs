@@ -161,7 +161,7 @@ namespace SpyManager.Server
 
         public void Unregister()
         {
-             isExit = true; ;
+             isExit = true;
         }
 
 

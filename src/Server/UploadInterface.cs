@@ -53,7 +53,7 @@ namespace SpyManager.Server
             {
                 string url = CommonUtils.Managers.ConfigManager.Read("UpSpyHeatUrl");
                 var jsonParam = CommonUtils.JsonHelper.ToJSON(hbSpy);
-                string str = CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
+                CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
             }
             catch (Exception ex)
             {
@@ -75,7 +75,7 @@ namespace SpyManager.Server
             {
                 string url = CommonUtils.Managers.ConfigManager.Read("UpVMHeatUrl");
                 var jsonParam = CommonUtils.JsonHelper.ToJSON(hbMachine);
-                string str = CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
+                CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace SpyManager.Server
             catch (Exception ex)
             {
                 Console.WriteLine("上传任务完成情况异常: ");
-                Console.WriteLine(ex); ;
+                Console.WriteLine(ex);
             }
         }
         /// <summary>
@@ -157,7 +157,7 @@ namespace SpyManager.Server
                     string url = CommonUtils.Managers.ConfigManager.Read("UploadBaseUrl");
                     var jsonParam = CommonUtils.JsonHelper.ToJSON(data);
                     Console.WriteLine("基础数据入参{0}", jsonParam);
-                    string str = CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
+                    CommonUtils.Tools.NetTools.HttpRequest(url, jsonParam);
                     #region 自动生成任务测试
                     if (data.Count() > 0)
                     {
